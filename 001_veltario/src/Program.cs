@@ -46,7 +46,7 @@ namespace veltario
 
                 bInstall = null;
 
-                for (int i = 0; i < argsAll.Length; i++)
+                for (int i = 1; i < argsAll.Length; i++)
                 {
                     if (argsAll[i].ToLowerInvariant() == "/fp")
                     {
