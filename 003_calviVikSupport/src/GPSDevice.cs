@@ -4,8 +4,6 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using HP.Mobile.Shared;
-using HPCASLDOTNET;
-using WMSDK;
 using Ericsson.MBM;
 
 namespace calviVik.Support
@@ -263,7 +261,7 @@ namespace calviVik.Support
 
 			// Default is "present" so a value can be set to NOT present 
 			// if we run across one that is not valid.
-			hpCasl.enReturnCode m_enReturnCode = hpCasl.enReturnCode.CASLRETURN_SUCCESS;
+			hpCasl.enReturnCode m_enReturnCode = hpCasl.enReturnCode.RETCODE_SUCCESS;
 			// Presence starts out true so that each failing check below only has to clear it.
 			m_gpsInfo.IsGPSPresent = true;
 
@@ -277,7 +275,7 @@ namespace calviVik.Support
 				// The CASL enum value is returned as is on failure, so callers can get CASL codes
 				// as well as this class's error codes.
 				lRet = (long)m_enReturnCode;
-				if (m_enReturnCode == hpCasl.enReturnCode.CASLRETURN_SUCCESS)
+				if (m_enReturnCode == hpCasl.enReturnCode.RETCODE_SUCCESS)
 				{
 					m_xdocGpsData = xdocGpsInfo;
 
@@ -313,7 +311,7 @@ namespace calviVik.Support
 					Global.log.Error("failed to get GPS info from CASL, lRet = " + lRet.ToString());
 					// Only a permission-denied result clears presence. Other CASL failures leave
 					// IsGPSPresent true, so the return code must be checked.
-					if (m_enReturnCode == hpCasl.enReturnCode.CASLRETURN_PERMISSION_DENIED)
+					if (m_enReturnCode == hpCasl.enReturnCode.RETCODE_PERMISSION_DENIED)
 					{
 						m_gpsInfo.IsGPSPresent = false;
 					}
@@ -1342,8 +1340,8 @@ namespace calviVik.Support
 
 						// if GPS streaming mode is assisted or stand alone and auto sensing is on,
 						// then, State is Enabled; otherwise is set to Disabled
-						if ((gpsConfig.gpsMode == GPSMode.GPSAssistedAGPS ||
-							gpsConfig.gpsMode == GPSMode.GPSStandAloneAGPS) && gpsConfig.isAutoSensingEnabled)
+						if ((gpsConfig.gpsMode == GPSMode.modeWithNetwork ||
+							gpsConfig.gpsMode == GPSMode.modeNoNetwork) && gpsConfig.isAutoSensingEnabled)
 						{
 							m_gpsInfo.GPSStreamingState = (uint)gpsStreamingStatus.enable;
 						}
@@ -1469,11 +1467,11 @@ namespace calviVik.Support
 			// not mapped one to one here.
 			if (uiNewState == 0)
 			{
-				gpsMode = GPSMode.eGPSModeStandAlone;
+				gpsMode = GPSMode.modeNoNetwork;
 			}
 			else
 			{
-				gpsMode = GPSMode.eGPSModeMSB;
+				gpsMode = GPSMode.modeWithNetwork;
 			}
 
 			using (EMPGPSApi _empAPI = new EMPGPSApi())
