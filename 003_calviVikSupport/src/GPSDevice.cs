@@ -1231,7 +1231,7 @@ namespace calviVik.Support
 						// ErrorDoNotRetry is not in this list, so it is retried like any transient
 						// code.
 						if (uiRet == ErrorModuleNotSupported ||
-							uiRet == ErrorMissingQCDll)
+							uiRet == ErrorMissingGobiConnectionMgmtDll)
 						{
 							retry = false;
 						}
