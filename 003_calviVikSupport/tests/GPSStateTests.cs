@@ -21,41 +21,31 @@ namespace calviVik.Support.Tests
             }
         }
 
-        static void AssertStateSwitches(GPSDevice device)
-        {
-            foreach (uint uiState in new uint[] { 1, 0, 1 })
-            {
-                Assert.Equal(0u, device.SetGPSState(uiState));
-                Assert.Equal(0u, device.GPSState);
-                Assert.Equal(uiState, device.GpsInfo.GPSStreamingState);
-            }
-        }
-
+        /// <summary>
+        /// Tahoe, Acadia, Amstel, Pathfinder and GobiLTE read the state back after setting it; the
+        /// others don't.
+        /// </summary>
         [Theory]
         [InlineData("PID_4E1D", GPSType.Tahoe)]
         [InlineData("PID_911D", GPSType.Acadia)]
         [InlineData("PID_9D1D", GPSType.Amstel)]
         [InlineData("PID_581D", GPSType.Pathfinder)]
         [InlineData("PID_411D", GPSType.GobiLTE)]
-        public void ModulesWithReadBackSwitchState(string sPid, GPSType gpsType)
-        {
-            GPSDevice device = Device(sPid);
-
-            Assert.Equal(gpsType, device.GpsInfo.GPSModuleType);
-            AssertStateSwitches(device);
-        }
-
-        [Theory]
         [InlineData("PID_251D", GPSType.Gobi2000)]
         [InlineData("PID_371D", GPSType.Gobi3000)]
         [InlineData("PID_521D", GPSType.Wranger)]
         [InlineData("PID_931D", GPSType.Flex)]
-        public void ModulesWithoutReadBackSwitchState(string sPid, GPSType gpsType)
+        public void VendorApiModulesSwitchState(string sPid, GPSType gpsType)
         {
             GPSDevice device = Device(sPid);
 
             Assert.Equal(gpsType, device.GpsInfo.GPSModuleType);
-            AssertStateSwitches(device);
+            foreach (uint uiState in new uint[] { 1, 0, 1 })
+            {
+                Assert.Equal(0u, device.SetGPSState(uiState));
+                Assert.Equal(0u, device.GPSState);
+                Assert.Equal(uiState, device.GpsInfo.GPSStreamingState);
+            }
         }
 
         [Fact]
