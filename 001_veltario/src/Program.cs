@@ -20,7 +20,7 @@ namespace veltario
         {
         }
 
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
             Console.WriteLine("veltario: IXVEVO Global Assembly Cache Utility Version {0}\n",
                             Assembly.GetExecutingAssembly().GetName().Version.ToString());
@@ -112,6 +112,8 @@ namespace veltario
             {
                 throw;
             }
+
+            return iStatus;
         }
 
         private static void DisplayUsage()

@@ -16,6 +16,7 @@ namespace veltario.Tests
 
         readonly string sDir = Path.Combine(Path.GetTempPath(), "veltario-" + Guid.NewGuid().ToString("N"));
         readonly string sName = "VeltarioProbe" + Guid.NewGuid().ToString("N");
+        int iExitCode;
 
         public VeltarioTests()
         {
@@ -28,7 +29,7 @@ namespace veltario.Tests
             Directory.Delete(sDir, true);
         }
 
-        static string Run(string sProgram, string sArguments, string sWorkingDir = null)
+        string Run(string sProgram, string sArguments, string sWorkingDir = null)
         {
             ProcessStartInfo startInfo = new ProcessStartInfo(sProgram, sArguments);
             startInfo.UseShellExecute = false;
@@ -39,6 +40,7 @@ namespace veltario.Tests
             {
                 string sOutput = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
+                iExitCode = process.ExitCode;
                 return sOutput;
             }
         }
@@ -74,6 +76,7 @@ namespace veltario.Tests
             string sPath = sDir + @"\" + sName + ".dll";
 
             Assert.Contains("Install Succeeded for " + sPath, Veltario("/i " + sName + ".dll"));
+            Assert.Equal(0, iExitCode);
             Assert.True(InGac());
 
             Assert.Contains("Uninstall Succeeded for " + sPath, Veltario("/u " + sName + ".dll"));
@@ -86,6 +89,7 @@ namespace veltario.Tests
             string sPath = MakeAssembly(false);
 
             Assert.Contains("Install Failed for " + sPath, Veltario("/i /fp " + sPath));
+            Assert.NotEqual(0, iExitCode);
             Assert.False(InGac());
         }
 
@@ -96,6 +100,7 @@ namespace veltario.Tests
         {
             string sOutput = Veltario(sArguments);
 
+            Assert.Equal(1, iExitCode);
             Assert.Contains("Usage:", sOutput);
             Assert.DoesNotContain("Succeeded", sOutput);
             Assert.DoesNotContain("Failed", sOutput);
