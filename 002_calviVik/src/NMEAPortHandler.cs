@@ -44,6 +44,12 @@ namespace calviVik
         /// </summary>
         private static bool bContinueToRead = false;
 
+        /// <summary>
+        /// The text after the last LF of the reads so far: the start of a sentence whose rest is
+        /// still to come.
+        /// </summary>
+        private string strPartialSentence = string.Empty;
+
 		/// <summary>
 		/// Returns 0 on success and 1 on any failure. A failure leaves serialPort null, so the next
 		/// call builds a fresh port.
@@ -115,10 +121,11 @@ namespace calviVik
                                 // blocks at least that long when the port is not yet open.
                                 Thread.Sleep(500);
                                 serialPort.Open();
-                                // Both buffers are cleared right after opening, so only sentences
-                                // arriving from this point on are reported.
+                                // Both buffers and any partial sentence are cleared right after
+                                // opening, so only sentences arriving from this point on are reported.
                                 serialPort.DiscardOutBuffer();
                                 serialPort.DiscardInBuffer();
+                                strPartialSentence = string.Empty;
 
                                 Global.log.Verbose("Return from Open serial port.");
                                 //process data in OnGPSDataReceived (SerialDataReceivedEventHandler)
@@ -211,13 +218,13 @@ namespace calviVik
                 try
                 {
                     // Read all data available at once, then split based on LF
-                    string strNMEAData = serialPort.ReadExisting();
+                    string strNMEAData = strPartialSentence + serialPort.ReadExisting();
 
-                    // ReadExisting can end mid-sentence, so the last piece may be a partial
-                    // sentence; it is raised as-is and the rest arrives as a separate line on the
-                    // next read.
+                    // ReadExisting can end mid-sentence, so the last piece, which has no LF yet, is
+                    // kept and completed by the next read.
                     string[] lines = strNMEAData.Split(trimNewLine);
-                    foreach (string line in lines)
+                    strPartialSentence = lines[lines.Length - 1];
+                    foreach (string line in lines.Take(lines.Length - 1))
                     {
                         // Only CR is trimmed; other leading or trailing whitespace is kept in the
                         // sentence passed on.

@@ -57,8 +57,7 @@ namespace calviVik.Tests
             }
         }
 
-        [Fact]
-        public void RaisesOneEventPerSentenceAndReopensAfterStop()
+        NMEAPortHandler Listen(int iFirstListenerMilliseconds = 0)
         {
             NMEAPortHandler handler = new NMEAPortHandler();
             handler.NMEADataEvent += (sender, e) =>
@@ -67,7 +66,15 @@ namespace calviVik.Tests
                 {
                     sentences.Add(e.NMEASentence);
                 }
+                Thread.Sleep(Count() == 1 ? iFirstListenerMilliseconds : 0);
             };
+            return handler;
+        }
+
+        [Fact]
+        public void RaisesOneEventPerSentenceAndReopensAfterStop()
+        {
+            NMEAPortHandler handler = Listen();
 
             Assert.Equal(0, handler.SetupToReadFromPort(Port, 4800));
             Send("$GPGGA,123519,4807.038,N\r\n\r\n$GPRMC,123519,A\r\n", 2);
@@ -78,6 +85,20 @@ namespace calviVik.Tests
             handler.StopReadFromPort();
 
             Assert.Equal(new[] { "$GPGGA,123519,4807.038,N", "$GPRMC,123519,A", "$GPGSV,3,1,11" }, sentences);
+        }
+
+        [Fact]
+        public void SentenceSplitAcrossReadsIsRaisedWhole()
+        {
+            NMEAPortHandler handler = Listen();
+
+            Assert.Equal(0, handler.SetupToReadFromPort(Port, 4800));
+            Send("$GPGGA,123519,", 0);
+            Thread.Sleep(500);
+            Send("4807.038,N\r\n", 1);
+            handler.StopReadFromPort();
+
+            Assert.Equal(new[] { "$GPGGA,123519,4807.038,N" }, sentences);
         }
 
         [Fact]
