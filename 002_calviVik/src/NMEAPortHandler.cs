@@ -243,9 +243,6 @@ namespace calviVik
                             }
                         }
                     }
-                    // Anything that arrived after ReadExisting returned is dropped here, so
-                    // sentences received while listeners ran are lost.
-                    serialPort.DiscardInBuffer();
                 }
                 catch (Exception ex)
                 {

@@ -102,6 +102,19 @@ namespace calviVik.Tests
         }
 
         [Fact]
+        public void SentenceArrivingWhileListenerRunsIsKept()
+        {
+            NMEAPortHandler handler = Listen(1000);
+
+            Assert.Equal(0, handler.SetupToReadFromPort(Port, 4800));
+            Send("$GPGGA,123519,4807.038,N\r\n", 1);
+            Send("$GPRMC,123519,A\r\n", 2);
+            handler.StopReadFromPort();
+
+            Assert.Equal(new[] { "$GPGGA,123519,4807.038,N", "$GPRMC,123519,A" }, sentences);
+        }
+
+        [Fact]
         public void BadArgumentsOrPortGiveTheirCodes()
         {
             NMEAPortHandler handler = new NMEAPortHandler();
