@@ -93,8 +93,8 @@ namespace calviVik.Support
             return uiRet;
         }
         /// <summary>
-        /// A nonzero value turns tracking on. SetPDSState is called only when enabling. For 0, only
-        /// SetPortAutomaticTracking runs.
+        /// A nonzero value turns tracking on. SetPDSState is called only when enabling, and
+        /// SetPortAutomaticTracking only after it succeeded. For 0, only SetPortAutomaticTracking runs.
         /// </summary>
         public uint SetState(uint uiNewState)
         {
@@ -114,8 +114,12 @@ namespace calviVik.Support
                         Global.log.Verbose("[SetPDSState returns uiRet = {0}]", uiRet);
                     }
 
-                    uiRet = NativeMethods.SetPortAutomaticTracking(uiNewState);
-                    Global.log.Verbose("[SetPDSState returns uiRet = {0}]", uiRet);
+                    // A SetPDSState error is kept, and tracking is then left as it is.
+                    if (uiRet == 0)
+                    {
+                        uiRet = NativeMethods.SetPortAutomaticTracking(uiNewState);
+                        Global.log.Verbose("[SetPDSState returns uiRet = {0}]", uiRet);
+                    }
                 }
                 catch (DllNotFoundException ex)
                 {
