@@ -282,11 +282,17 @@ namespace calviVik.Support
                             if (newMode == GPSMode.modeNoNetwork && !gpsSupportInfo.standAlone)
                             {
                                 Global.log.Error("Standalone mode is not supportted.  Cannot change mode to standAlone."); 
+                                iError = -1;
                             }
                         }
 
                         if (iError == 0)
                         {
+                            // A mode event left signalled from before must not answer this change.
+                            if (_EventModeChangedCallback != null)
+                            {
+                                _EventModeChangedCallback.Reset();
+                            }
                             iError = myDeviceIntf.EnableGPS(newMode, iInterval);
 
                             if (iError != 0)
@@ -400,6 +406,8 @@ namespace calviVik.Support
 
         protected virtual void Dispose(bool disposing)
         {
+            // The finalizer is suppressed, so notification is stopped here before the event closes.
+            StopEventNotification();
             if (disposing)
             {
                 // Throws if the event could not be created, since the handle is then null.
