@@ -57,8 +57,7 @@ namespace calviVik.Support
             }
             catch (Exception e)
             {
-                // An exception here is logged only; the code returned is whatever was set before
-                // it.
+                eRetCode = enReturnCode.RETCODE_UNSPECIFIED_ERROR;
                 Global.log.Error(e.Message);
             }
 
@@ -69,7 +68,7 @@ namespace calviVik.Support
 
         /// <summary>
         /// Returns 1 when the request XML fails to load, otherwise the CASL return code cast to
-        /// Int64; an exception from Command.Set leaves 0.
+        /// Int64; an exception from Command.Set gives RETCODE_UNSPECIFIED_ERROR.
         /// </summary>
         public Int64 TurnOnGPSPower(byte byPowerSource)
         {
@@ -106,6 +105,7 @@ namespace calviVik.Support
                 }
                 catch (Exception e)
                 {
+                    lRet = (Int64)enReturnCode.RETCODE_UNSPECIFIED_ERROR;
                     Global.log.Error("Command.Set failed: " + e.Message);
                 }
             }
