@@ -67,12 +67,12 @@ namespace calviVik.Support
             get
             {
                 // With no event yet this is the enum's default value, which may equal a real mode.
-                GPSMode iReturn = new GPSMode();
+                GPSMode mode = new GPSMode();
                 if (_MostRecentModeChangedArgs != null)
                 {
-                    iReturn = _MostRecentModeChangedArgs.Mode;
+                    mode = _MostRecentModeChangedArgs.Mode;
                 }
-                return iReturn;
+                return mode;
             }
         }
 

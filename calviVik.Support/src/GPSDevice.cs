@@ -261,7 +261,7 @@ namespace calviVik.Support
 
 			// Default is "present" so a value can be set to NOT present 
 			// if we run across one that is not valid.
-			hpCasl.enReturnCode m_enReturnCode = hpCasl.enReturnCode.RETCODE_SUCCESS;
+			hpCasl.enReturnCode eRetCode = hpCasl.enReturnCode.RETCODE_SUCCESS;
 			// Presence starts out true so that each failing check below only has to clear it.
 			m_gpsInfo.IsGPSPresent = true;
 
@@ -270,12 +270,12 @@ namespace calviVik.Support
 			if (xdocGpsInfo != null)
 			{
 				// Call CASL to get GPS info
-				m_enReturnCode = m_caslIntf.GetGPSInfo(ref xdocGpsInfo);
+				eRetCode = m_caslIntf.GetGPSInfo(ref xdocGpsInfo);
 
 				// The CASL enum value is returned as is on failure, so callers can get CASL codes
 				// as well as this class's error codes.
-				lRet = (long)m_enReturnCode;
-				if (m_enReturnCode == hpCasl.enReturnCode.RETCODE_SUCCESS)
+				lRet = (long)eRetCode;
+				if (eRetCode == hpCasl.enReturnCode.RETCODE_SUCCESS)
 				{
 					m_xdocGpsData = xdocGpsInfo;
 
@@ -311,7 +311,7 @@ namespace calviVik.Support
 					Global.log.Error("failed to get GPS info from CASL, lRet = " + lRet.ToString());
 					// Only a permission-denied result clears presence. Other CASL failures leave
 					// IsGPSPresent true, so the return code must be checked.
-					if (m_enReturnCode == hpCasl.enReturnCode.RETCODE_PERMISSION_DENIED)
+					if (eRetCode == hpCasl.enReturnCode.RETCODE_PERMISSION_DENIED)
 					{
 						m_gpsInfo.IsGPSPresent = false;
 					}
@@ -470,7 +470,7 @@ namespace calviVik.Support
             else if (m_gpsInfo.GPSModuleType == GPSType.Ericsson)
             {
                 Global.log.Verbose("Get Ericsson state");
-                uiRet = this.GetEricsonGPSState();
+                uiRet = this.GetEricssonGPSState();
             }
 			else if (m_gpsInfo.GPSModuleType == GPSType.Gobi3000)
 			{
@@ -766,7 +766,7 @@ namespace calviVik.Support
             }
             else if (m_gpsInfo.GPSModuleType == GPSType.Ericsson)
             {
-                uiRet = SetEricsonGPSState(uiNewState);
+                uiRet = SetEricssonGPSState(uiNewState);
            }
 			else if (m_gpsInfo.GPSModuleType == GPSType.Gobi3000)
 			{
@@ -1319,7 +1319,7 @@ namespace calviVik.Support
 			return uiRet;
 		}
 
-        private uint GetEricsonGPSState()
+        private uint GetEricssonGPSState()
 		{
             Global.log.TraceIn();
 			uint uiRet = 0;
@@ -1452,7 +1452,7 @@ namespace calviVik.Support
 			return uiRet;
 		}
 
-        private uint SetEricsonGPSState(uint uiNewState)
+        private uint SetEricssonGPSState(uint uiNewState)
         {
             Global.log.TraceIn();
             uint uiRet = 0;

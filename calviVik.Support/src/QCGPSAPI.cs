@@ -135,14 +135,14 @@ namespace calviVik.Support
                 }
 
                 //Disconnect from the modem
-                uint uiRet2 = DisConnect();
+                uint uiDisconRet = DisConnect();
 
                 //If SetPortAutomaticTracking succeeds return the Disconnect  return value
                 if (uiRet == 0)
                 {
                     // Disconnect runs whenever Connect succeeded. Its code is returned only if the
                     // tracking calls returned 0.
-                    uiRet = uiRet2;
+                    uiRet = uiDisconRet;
                 }
             }
 
@@ -187,14 +187,14 @@ namespace calviVik.Support
 
                 //Only disconnect if the Connect API succeeded
                 //Disconnect before checking the return value
-                uint uiRet2 = DisConnect();
+                uint uiDisconRet = DisConnect();
 
                 //If API calls succeeded, set the diconnect return value as the overall return value.
                 if (uiRet == 0)
                 {
                     // A failing read keeps its own code; otherwise the Disconnect code decides
                     // success.
-                    uiRet = uiRet2;
+                    uiRet = uiDisconRet;
                 }
             }
             else

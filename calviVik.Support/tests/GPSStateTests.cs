@@ -64,8 +64,8 @@ namespace calviVik.Support.Tests
             GPSDevice device = Device("PID_3A1D");
             Assert.Equal(GPSType.Ericsson, device.GpsInfo.GPSModuleType);
 
-            // SetEricsonGPSState asks for stand-alone mode on 0, which turns auto-sensing on, and
-            // GetEricsonGPSState reads that as enabled; any other value asks for the network mode.
+            // SetEricssonGPSState asks for stand-alone mode on 0, which turns auto-sensing on, and
+            // GetEricssonGPSState reads that as enabled; any other value asks for the network mode.
             Assert.Equal(0u, device.SetGPSState(0));
             Assert.Equal(0u, device.GPSState);
             Assert.Equal((uint)gpsStreamingStatus.enable, device.GpsInfo.GPSStreamingState);

@@ -212,7 +212,7 @@ namespace calviVik
         {
             ////if we receive a new line we process it.
             char[] trimNewLine = { '\n' };
-            char[] trimCarraigeReturn = { '\r' };
+            char[] trimCarriageReturn = { '\r' };
             if (serialPort != null)
             { 
                 try
@@ -228,7 +228,7 @@ namespace calviVik
                     {
                         // Only CR is trimmed; other leading or trailing whitespace is kept in the
                         // sentence passed on.
-                        string strNMEASentence = line.Trim(trimCarraigeReturn);
+                        string strNMEASentence = line.Trim(trimCarriageReturn);
 
                         if (strNMEASentence.Length > 0)
                         {
