@@ -95,13 +95,11 @@ namespace calviVik.Support
                 }
             }
 
-            enReturnCode eRetCode;
             if (lRet == 0)
             {
                 try
                 {
-                    eRetCode = Command.Set("Wireless.SetDeviceState", xdoc);
-                    lRet = (Int64)eRetCode;
+                    lRet = (Int64)Command.Set("Wireless.SetDeviceState", xdoc);
                 }
                 catch (Exception e)
                 {

@@ -173,8 +173,7 @@ namespace calviVik.Support
             // module-specific state read.
             get 
             {
-                long lRet = GetGPSInfo(); 
-                return lRet;
+                return GetGPSInfo();
             }   
         }
 
@@ -302,7 +301,7 @@ namespace calviVik.Support
                             }
 							lRet = ErrorCannotGetCASLGPSInfo;
 							Global.log.Verbose("Dump content of XML file for debugging");
-							Global.log.Verbose(xdocGpsInfo.InnerXml.ToString());
+							Global.log.Verbose(xdocGpsInfo.InnerXml);
 						}
 					}
 				}
@@ -325,13 +324,9 @@ namespace calviVik.Support
 
 		public long TurnOnGPSDevicePower()
 		{
-			long lRet = 0;
-
 			// GPSPowerSource is 0xFF until GetGPSInfoWrapper has read it, so that call should come
 			// first.
-			lRet = m_caslIntf.TurnOnGPSPower(m_gpsInfo.GPSPowerSource);
-
-			return lRet;
+			return m_caslIntf.TurnOnGPSPower(m_gpsInfo.GPSPowerSource);
 
 		}
 
@@ -342,9 +337,7 @@ namespace calviVik.Support
 				// Reading this property talks to the module and updates GpsInfo.GPSStreamingState
 				// as a side effect. On a Gobi2000 it may also turn streaming off and delete the
 				// defaults file.
-				uint uiRet = GetStreamingState();
-
-				return uiRet;
+				return GetStreamingState();
 			}
 
 		}
@@ -367,10 +360,9 @@ namespace calviVik.Support
 				{
 					if (m_gpsInfo.GPSStreamingState != (uint)gpsStreamingStatus.disable)
 					{
-						uint uiRet = 0;
 						// SetGPSState on a Gobi2000 calls back into SetGobiGPSState only, not
 						// GetStreamingState, so this does not recurse.
-						uiRet = SetGPSState((uint)gpsStreamingStatus.disable);
+						uint uiRet = SetGPSState((uint)gpsStreamingStatus.disable);
 						if (uiRet == 0)
 						{
 							Global.log.Verbose("Disable GPS Data Streaming passed.  Delete GPSDataFile.");
@@ -834,8 +826,7 @@ namespace calviVik.Support
                     // After a successful SetState the state is read back and compared with the
                     // requested value. A module that accepts the call but does not switch is
                     // reported as failure.
-                    uint uiGetRet = 0;
-                    uiGetRet = GetGobiTahoeGPSState();
+                    uint uiGetRet = GetGobiTahoeGPSState();
                     // If the read-back itself fails, uiRet keeps SetState's zero, so the call
                     // still reports success even though the switch was never confirmed.
                     if (uiGetRet == 0)
@@ -874,8 +865,7 @@ namespace calviVik.Support
                 }
                 else
                 {
-                    uint uiGetRet = 0;
-                    uiGetRet = GetGobiAcadiaGPSState();
+                    uint uiGetRet = GetGobiAcadiaGPSState();
                     if (uiGetRet == 0)
                     {
                         Global.log.Verbose("Get GPS state return [uiGetRet = {0}]",uiGetRet);
@@ -913,8 +903,7 @@ namespace calviVik.Support
                 }
                 else
                 {
-                    uint uiGetRet = 0;
-                    uiGetRet = GetGobiPathFinderGPSState();
+                    uint uiGetRet = GetGobiPathFinderGPSState();
                     if (uiGetRet == 0)
                     {
                         Global.log.Verbose("Get GPS state return [uiGetRet = {0}]", uiGetRet);
@@ -951,8 +940,7 @@ namespace calviVik.Support
                 }
                 else
                 {
-                    uint uiGetRet = 0;
-                    uiGetRet = GetGobiAmstelGPSState();
+                    uint uiGetRet = GetGobiAmstelGPSState();
                     if (uiGetRet == 0)
                     {
                         Global.log.Verbose("Get GPS state return [uiGetRet = {0}]",uiGetRet);
@@ -1330,9 +1318,7 @@ namespace calviVik.Support
 			{
 				if (_empAPI != null)
 				{
-					GpsAutoSensingConfig gpsConfig = new GpsAutoSensingConfig();
-
-					gpsConfig = _empAPI._GetGpsAutoSensingConfig(ref returnCode);
+					GpsAutoSensingConfig gpsConfig = _empAPI._GetGpsAutoSensingConfig(ref returnCode);
 
 					if (returnCode == 0)
 					{
@@ -1428,8 +1414,7 @@ namespace calviVik.Support
 				{
 					// Same read-back check as the Tahoe setter: success needs both SetState and a
 					// matching GetState.
-					uint uiGetRet = 0;
-					uiGetRet = GetGobiLTEGPSState();
+					uint uiGetRet = GetGobiLTEGPSState();
 					if (uiGetRet == 0)
 					{
 						Global.log.Verbose("Get GPS state return [uiGetRet = {0}]",
@@ -1461,7 +1446,7 @@ namespace calviVik.Support
 			GPSMode gpsMode;
 			bool gpsModeChanged;
 
-			uint MIN_GPS_LATENCY_SEC = 10;
+			const int MIN_GPS_LATENCY_SEC = 10;
 
 			// 0 selects stand-alone mode and any other value selects MSB. The streaming states are
 			// not mapped one to one here.
@@ -1479,7 +1464,7 @@ namespace calviVik.Support
 				if (_empAPI != null)
 				{
 					// The mode change is asked for with a minimum latency of 10 seconds.
-					returnCode = _empAPI.ChangeGPSMode(gpsMode, (int)MIN_GPS_LATENCY_SEC, out gpsModeChanged);
+					returnCode = _empAPI.ChangeGPSMode(gpsMode, MIN_GPS_LATENCY_SEC, out gpsModeChanged);
 					// A zero return with no mode change is turned into
 					// ErrorUnknownCannotChangeGPSMode, so the caller never sees success for a mode
 					// that did not change.

@@ -51,8 +51,7 @@ namespace calviVik.Support
             }
             catch
             {
-                string message = "Node Not Found:" + sNode;
-                Global.log.Warning(message);
+                Global.log.Warning("Node Not Found:" + sNode);
             }
             return result;
         }

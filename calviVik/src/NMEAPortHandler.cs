@@ -232,15 +232,8 @@ namespace calviVik
 
                         if (strNMEASentence.Length > 0)
                         {
-                            NMEADataEventArgs NMEADataEvtArgs = null;
-
                             // Send Data to Parser
-                            NMEADataEvtArgs = new NMEADataEventArgs(strNMEASentence);
-
-                            if (NMEADataEvtArgs != null)
-                            {
-                                OnNMEADataAvailable(NMEADataEvtArgs);
-                            }
+                            OnNMEADataAvailable(new NMEADataEventArgs(strNMEASentence));
                         }
                     }
                 }

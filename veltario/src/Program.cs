@@ -33,7 +33,6 @@ namespace veltario
 
             bool? bInstall;
 
-            bool bFoundSwitch = false;
             bool bCheckShareCount = false;
 
             bool bWriteToOutput = false;
