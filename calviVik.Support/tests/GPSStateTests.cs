@@ -122,15 +122,15 @@ namespace calviVik.Support.Tests
         /// gives its missing-library code at once, and GetGPSInfoWrapper folds it as GetGPSInfo says.
         /// </summary>
         [Theory]
-        [InlineData("PID_4E1D", 1994, GPSDevice.ErrorCannotGetStreamingStatus)]
-        [InlineData("PID_911D", 1993, GPSDevice.ErrorCannotGetStreamingStatus)]
-        [InlineData("PID_9D1D", 1992, GPSDevice.ErrorCannotGetStreamingStatus)]
-        [InlineData("PID_251D", 1999, 1999)]
-        [InlineData("PID_371D", 1998, 1998)]
-        [InlineData("PID_421D", 1999, 1999)]
-        [InlineData("PID_581D", 1995, GPSDevice.ErrorCannotGetStreamingStatus)]
-        [InlineData("PID_521D", 1996, GPSDevice.ErrorCannotGetStreamingStatus)]
-        [InlineData("PID_931D", 1996, GPSDevice.ErrorCannotGetStreamingStatus)]
+        [InlineData("PID_4E1D", GPSDevice.ErrorMissingTahoeDll, GPSDevice.ErrorCannotGetStreamingStatus)]
+        [InlineData("PID_911D", GPSDevice.ErrorMissingAcadiaDll, GPSDevice.ErrorCannotGetStreamingStatus)]
+        [InlineData("PID_9D1D", GPSDevice.ErrorMissingAmstelDll, GPSDevice.ErrorCannotGetStreamingStatus)]
+        [InlineData("PID_251D", GPSDevice.ErrorMissingQCDll, GPSDevice.ErrorMissingQCDll)]
+        [InlineData("PID_371D", GPSDevice.ErrorMissingGobiConnectionMgmtDll, GPSDevice.ErrorMissingGobiConnectionMgmtDll)]
+        [InlineData("PID_421D", GPSDevice.ErrorMissingQCDll, GPSDevice.ErrorMissingQCDll)]
+        [InlineData("PID_581D", GPSDevice.ErrorMissingPathFinderDll, GPSDevice.ErrorCannotGetStreamingStatus)]
+        [InlineData("PID_521D", GPSDevice.ErrorMissingHuaweiDll, GPSDevice.ErrorCannotGetStreamingStatus)]
+        [InlineData("PID_931D", GPSDevice.ErrorMissingHuaweiDll, GPSDevice.ErrorCannotGetStreamingStatus)]
         public void MissingVendorLibraryGivesItsCodeWithoutRetries(string sPid, int iStateCode, int iInfoCode)
         {
             string sDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
